@@ -131,7 +131,7 @@ namespace QrUrlPortable
 
         private void MainFormKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.F11 || (e.Alt && e.KeyCode == Keys.Return))
+            if (e.KeyCode == Keys.F11 || (e.Alt && e.KeyCode == Keys.Enter))
             {
                 e.Handled = true;
                 e.SuppressKeyPress = true;

@@ -52,7 +52,7 @@ namespace QrUrlPortable.Tests
         [InlineData(Keys.Control | Keys.R, true)]
         [InlineData(Keys.Alt | Keys.Home, true)]
         [InlineData(Keys.F11, true)]
-        [InlineData(Keys.Alt | Keys.Return, true)]
+        [InlineData(Keys.Alt | Keys.Enter, true)]
         [InlineData(Keys.R, false)]
         [InlineData(Keys.Home, false)]
         public void KeysAreHandledOrLeftAlone(Keys keyData, bool handled)
