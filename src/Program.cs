@@ -138,7 +138,7 @@ namespace QrUrlPortable
                 return;
             }
 
-            if (e.Control && e.KeyCode == Keys.R || e.KeyCode == Keys.F5)
+            if ((e.Control && e.KeyCode == Keys.R) || e.KeyCode == Keys.F5)
             {
                 browser.Refresh(WebBrowserRefreshOption.Completely);
                 e.Handled = true;
